@@ -1,5 +1,3 @@
-namespace StatiGen.Umbraco.Controllers;
-
 using Microsoft.AspNetCore.Mvc;
 using StatiGen.Core.Repositories;
 using StatiGen.Core.Services;
@@ -7,6 +5,8 @@ using Umbraco.Cms.Web.Common.Attributes;
 using Umbraco.Cms.Web.BackOffice.Controllers;
 using Umbraco.Cms.Core.Web;
 using Umbraco.Cms.Core.Services;
+
+namespace StatiGen.Umbraco.Controllers;
 
 
 [PluginController("statigen")]
@@ -30,9 +30,8 @@ public class AuditLogController : UmbracoAuthorizedApiController
     /// </summary>
     public IActionResult GetLogs(int page = 1, int pageSize = 0)
     {
-        // Page 0 gets through, and Skip then receives a negative count, which LINQ treats as zero,
-        // so page 0 returns the same rows as page 1.
-        if (page < 0) page = 1;
+        // Pages are 1-based, so page 0 or below is read as page 1.
+        if (page < 1) page = 1;
         if (pageSize < 0) pageSize = 0;
 
         // All users and sites are loaded once, so each log row is resolved in memory instead of by

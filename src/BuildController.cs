@@ -1,10 +1,10 @@
-namespace StatiGen.Umbraco.Controllers;
-
 using Microsoft.AspNetCore.Mvc;
 using StatiGen.Core.Repositories;
 using StatiGen.Core.Services;
 using Umbraco.Cms.Web.Common.Attributes;
 using Umbraco.Cms.Web.BackOffice.Controllers;
+
+namespace StatiGen.Umbraco.Controllers;
 
 [PluginController("statigen")]
 public class BuildController : UmbracoAuthorizedApiController
@@ -50,7 +50,7 @@ public class BuildController : UmbracoAuthorizedApiController
     /// </summary>
     public IActionResult GetBuildLogs(int siteId, int buildId, int page = 1, int pageSize = 0)
     {
-        if (page < 0) page = 1;
+        if (page < 1) page = 1;
         if (pageSize < 0) pageSize = 0;
         var build = _buildRepository.GetById(buildId);
         if (build == null)
@@ -59,8 +59,7 @@ public class BuildController : UmbracoAuthorizedApiController
         }
         var all = _buildLogRepository.GetByBuild(build.Id);
         var logs = all;
-        // As with the audit log, pageSize 0 returns every entry, and a negative page index slips
-        // past the check when page is 0.
+        // As with the audit log, pageSize 0 returns every entry, and page 0 is read as page 1.
         if (pageSize > 0) logs = logs.Skip((page - 1) * pageSize).Take(pageSize);
 
         var pagination = new Dictionary<string, object>()

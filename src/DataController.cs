@@ -1,5 +1,3 @@
-namespace StatiGen.Umbraco.Controllers;
-
 using Microsoft.AspNetCore.Mvc;
 using StatiGen.Core.Builders;
 using StatiGen.Core.Interfaces;
@@ -12,6 +10,8 @@ using Umbraco.Cms.Core.PublishedCache;
 using Umbraco.Extensions;
 using Umbraco.Cms.Web.Common.Attributes;
 using Umbraco.Cms.Web.BackOffice.Controllers;
+
+namespace StatiGen.Umbraco.Controllers;
 
 [PluginController("statigen")]
 public class DataController : UmbracoAuthorizedApiController

@@ -1,10 +1,10 @@
-namespace StatiGen.Umbraco.Controllers;
-
 using Microsoft.AspNetCore.Mvc;
 using StatiGen.Core.Repositories;
 using StatiGen.Core.Services;
 using Umbraco.Cms.Web.Common.Attributes;
 using Umbraco.Cms.Web.BackOffice.Controllers;
+
+namespace StatiGen.Umbraco.Controllers;
 
 [PluginController("statigen")]
 public class DeployController : UmbracoAuthorizedApiController
