@@ -49,8 +49,10 @@ public class BuildTests
     [Fact]
     public async Task UnknownSiteBuildsNothing()
     {
+        var count = (await _host.Get("AuditLog/GetLogs"))["pagination"]!["count"];
         await _host.Post("Build/BuildSite?siteId=999");
-        Assert.Equal(HttpStatusCode.NotFound, await _host.Status("Build/GetLatestBuildLogs?siteId=999"));
+        Assert.Equal(count, (await _host.Get("AuditLog/GetLogs"))["pagination"]!["count"]);
+        Assert.Equal(HttpStatusCode.NotFound, await _host.Status($"Build/GetLatestBuildLogs?siteId={(await _host.CreateSite())["id"]}"));
     }
 
     [Theory]
