@@ -23,7 +23,7 @@ var typeFinder = new TypeFinder(
 var typeLoader = new TypeLoader(typeFinder, loggerFactory.CreateLogger<TypeLoader>(), typeFinder.AssembliesToScan);
 new UmbracoBuilder(builder.Services, builder.Configuration, typeLoader).AddComposers().Build();
 
-StandIns.Register(builder.Services, builder.Configuration);
+StandIns.Register(builder.Services);
 // As Umbraco does, the assemblies it scans for composers also serve their controllers.
 var mvc = builder.Services.AddControllers().AddNewtonsoftJson();
 foreach (var assembly in typeFinder.AssembliesToScan) mvc.AddApplicationPart(assembly);

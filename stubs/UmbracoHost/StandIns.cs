@@ -105,7 +105,7 @@ public class StandIns
             Array.Empty<int>(), Array.Empty<int>())).ToList();
     }
 
-    public static void Register(IServiceCollection services, IConfiguration configuration)
+    public static void Register(IServiceCollection services)
     {
         services.AddHttpContextAccessor();
         services.AddSingleton<StandIns>();
