@@ -167,6 +167,8 @@ namespace StatiGen.Umbraco.Controllers
             return Ok(groups);
         }
 
+        internal Permissions Current() => (Permissions)((OkObjectResult)GetCurrentUser()).Value!;
+
         #region For UI
         public IActionResult GetAll()
         {
@@ -182,18 +184,21 @@ namespace StatiGen.Umbraco.Controllers
         [HttpPost]
         public IActionResult Create([FromBody] Permissions data)
         {
+            if (!Current().ManagePermissions) return StatusCode(403);
             var result = _permissionRepository.Insert(data);
             return Ok(result);
         }
         [HttpPut]
         public IActionResult Update(int id, [FromBody] Permissions data)
         {
+            if (!Current().ManagePermissions) return StatusCode(403);
             var result = _permissionRepository.Update(id, data);
             return Ok(result);
         }
         [HttpDelete]
         public IActionResult Remove(int id)
         {
+            if (!Current().ManagePermissions) return StatusCode(403);
             _permissionRepository.Delete(id);
             return Ok();
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
 
 using Umbraco.Cms.Web.BackOffice.Controllers;
 using Umbraco.Cms.Web.Common.Attributes;
@@ -13,6 +14,7 @@ using StatiGen.Umbraco.Models.Presentation.Site;
 using StatiGen.Umbraco.Models;
 using StatiGen.Core.Models.Data;
 using StatiGen.Core.Utils;
+using StatiGen.Umbraco.Models.Permissions;
 
 namespace StatiGen.Umbraco.Controllers
 {
@@ -29,6 +31,8 @@ namespace StatiGen.Umbraco.Controllers
             _buildRepository = buildRepository;
             _deployRepository = deployRepository;
         }
+
+        private SitePermission? Rights(int id) => ActivatorUtilities.CreateInstance<PermissionsController>(HttpContext.RequestServices).Current().Sites.GetValueOrDefault(id.ToString());
 
         #region For UI
         public IActionResult GetAll()
@@ -65,12 +69,14 @@ namespace StatiGen.Umbraco.Controllers
         [HttpPut]
         public IActionResult Update(int id, [FromBody] Site data)
         {
+            if (Rights(id)?.Edit != true) return StatusCode(403);
             Site? item = _siteRepository.Update(id, data);
             return Ok(item);
         }
         [HttpDelete]
         public IActionResult Remove(int id)
         {
+            if (Rights(id)?.Remove != true) return StatusCode(403);
             _siteRepository.Delete(id);
             return Ok();
         }

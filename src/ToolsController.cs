@@ -75,8 +75,12 @@ namespace StatiGen.Umbraco.Controllers
                         string path = _store.GetSiteGroupPath(siteGroup, "combined/" + file);
                         if (commit)
                         {
-                            _store.RemoveFile(path);
-                            output.Add(path, "Deleted");
+                            try
+                            {
+                                _store.RemoveFile(path);
+                                output.Add(path, "Deleted");
+                            }
+                            catch (Exception) { output.Add(path, "Not Deleted"); }
                         }
                         else
                         {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Microsoft.AspNetCore.Mvc;
 
-using Umbraco.Cms.Web.Common.Controllers;
+using Umbraco.Cms.Web.BackOffice.Controllers;
 using Umbraco.Cms.Web.Common.Attributes;
 
 using StatiGen.Core.Models;
@@ -15,7 +15,7 @@ using StatiGen.Core.Models.Data;
 namespace StatiGen.Umbraco.Controllers.Development
 {
     [PluginController("statigendev")]
-    public class SiteGroupController : UmbracoApiController
+    public class SiteGroupController : UmbracoAuthorizedApiController
     {
         private readonly ISiteGroupRepository _siteGroupRepository;
         public SiteGroupController(ISiteGroupRepository siteGroupRepository)

@@ -32,15 +32,16 @@ public class SiteTests
     }
 
     [Fact]
-    public async Task SiteGroupsNeedABackOfficeUserButNotInDevelopment()
+    public async Task SiteGroupsNeedABackOfficeUser()
     {
         var id = (await _host.Post("SiteGroup/Create", new { name = "Shop" }))["id"];
         await _host.Send(HttpMethod.Put, $"SiteGroup/Update?id={id}", new { name = "Store" });
         Assert.Equal("Store", (string)(await _host.Get($"SiteGroup/GetById?id={id}"))["name"]!);
         Assert.Equal(HttpStatusCode.Unauthorized, await _host.Status("SiteGroup/GetAll", null));
-        Assert.Contains(await _host.Get("/statigendev/SiteGroup/GetAll", null), x => x["id"]!.Equals(id));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _host.Send(HttpMethod.Delete, $"/statigendev/SiteGroup/Remove?id={id}", user: null)).StatusCode);
+        Assert.Contains(await _host.Get("/statigendev/SiteGroup/GetAll"), x => x["id"]!.Equals(id));
 
-        await _host.Send(HttpMethod.Delete, $"/statigendev/SiteGroup/Remove?id={id}", user: null);
+        await _host.Send(HttpMethod.Delete, $"/statigendev/SiteGroup/Remove?id={id}");
         Assert.Equal(HttpStatusCode.NotFound, await _host.Status($"SiteGroup/GetById?id={id}"));
     }
 
@@ -72,9 +73,12 @@ public class SiteTests
         var admin = await _host.Get("Permissions/GetCurrentUser");
         Assert.Equal("True True True True", $"{admin["active"]} {admin["managepermissions"]} {admin["sites"]![siteId]!["deploy"]} {admin["groups"]![groupId]!["createsite"]}");
 
-        await _host.Post("Permissions/Create", new { usergroupid = 2, sites = new Dictionary<string, object> { [siteId] = new { build = true } } });
+        await _host.Post("Permissions/Create", new { usergroupid = 2, sites = new Dictionary<string, object> { [siteId] = new { build = true, edit = true } } });
         var editor = await _host.Get("Permissions/GetCurrentUser", "2");
         Assert.Equal("False True False False", $"{editor["managepermissions"]} {editor["sites"]![siteId]!["build"]} {editor["sites"]![siteId]!["deploy"]} {editor["groups"]![groupId]!["display"]}");
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.Send(HttpMethod.Post, "Permissions/Create", new { usergroupid = 2, managepermissions = true }, "2")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _host.Send(HttpMethod.Put, $"Site/Update?id={siteId}", site, "2")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.Send(HttpMethod.Delete, $"Site/Remove?id={siteId}", null, "2")).StatusCode);
     }
 
     [Fact]
