@@ -40,7 +40,7 @@ namespace StatiGen.Umbraco.Controllers
             IEnumerable<SiteDashboard> results = _siteRepository.GetAll()
                 .Select(x =>
                 {
-                    SiteDashboard siteDashboard = new SiteDashboard().PumpMembers(x.ToSave());
+                    SiteDashboard siteDashboard = new SiteDashboard().CopyPropertiesFrom(x.ToSave());
                     siteDashboard.LatestBuilds = _buildRepository.GetBySite(x.Id)
                         .OrderByDescending(y => y.Created)
                         .Take(30)

@@ -5,7 +5,7 @@ public static class ObjectExtensions
     /// <summary>
     /// Copies each property of source onto the writable property of the same name and type on target.
     /// </summary>
-    public static T PumpMembers<T>(this T target, object source)
+    public static T CopyPropertiesFrom<T>(this T target, object source)
     {
         foreach (var property in source.GetType().GetProperties())
         {
