@@ -35,15 +35,15 @@ namespace StatiGen.Umbraco.Controllers
                 try
                 {
                     string sitesPath = _store.GetSiteGroupPath(siteGroup, "sites");
-                    long totalBytes = _store.GetDirectorySize(sitesPath) / 1024 / 1024;
-                    output.Add($"{siteGroup.Name} Sites Size: ", $"{totalBytes}MB");
+                    long totalMegabytes = _store.GetDirectorySize(sitesPath) / 1024 / 1024;
+                    output.Add($"{siteGroup.Name} Sites Size: ", $"{totalMegabytes}MB");
                 }
                 catch (Exception) { /* skip */ }
                 try
                 {
                     string combinedPath = _store.GetSiteGroupPath(siteGroup, "combined");
-                    long totalBytes = _store.GetDirectorySize(combinedPath) / 1024 / 1024;
-                    output.Add($"{siteGroup.Name} Combined Size: ", $"{totalBytes}MB");
+                    long totalMegabytes = _store.GetDirectorySize(combinedPath) / 1024 / 1024;
+                    output.Add($"{siteGroup.Name} Combined Size: ", $"{totalMegabytes}MB");
                 }
                 catch (Exception) { /* skip */ }
 
