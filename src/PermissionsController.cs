@@ -48,8 +48,7 @@ namespace StatiGen.Umbraco.Controllers
         public IActionResult GetCurrentUser()
         {
             Permissions permissions = new Permissions();
-            bool UiActive = _settingsService.GetAppSettings().UiActive;
-            permissions.Active = UiActive;
+            permissions.Active = _settingsService.GetAppSettings().UiActive;
 
             var CurrentUser = _backOfficeSecurityAccessor.BackOfficeSecurity?.CurrentUser;
             if (CurrentUser == null) return Ok(permissions);
@@ -119,8 +118,7 @@ namespace StatiGen.Umbraco.Controllers
 
             foreach (var group in CurrentUser.Groups)
             {
-                int userGroupId = group.Id;
-                Permissions groupPermissions = _permissionRepository.GetByUserGroupId(userGroupId);
+                Permissions groupPermissions = _permissionRepository.GetByUserGroupId(group.Id);
                 if (groupPermissions != null)
                 {
                     if (groupPermissions.ManagePermissions) permissions.ManagePermissions = groupPermissions.ManagePermissions;
